@@ -1,0 +1,6 @@
+namespace veldeTia.NewClient
+{
+	public class Resource : _Microsoft.Android.Resource.Designer.ResourceConstant
+	{
+	}
+}
