@@ -24,8 +24,8 @@ public class MainActivity : MauiAppCompatActivity
     }
 
     /// <summary>
-    /// The Honeywell reader is preferred. An exception during init, or a Disabled state, falls back
-    /// to the camera reader, and ScannerSet is raised in every case.
+    /// The Honeywell reader is preferred. An exception during init, or no reader opened (Disconnected),
+    /// falls back to the camera reader, and ScannerSet is raised in every case.
     /// </summary>
     private async Task InitScanner()
     {
@@ -34,7 +34,7 @@ public class MainActivity : MauiAppCompatActivity
             HoneywellBarcodeReader hwReader = new HoneywellBarcodeReader(this.ApplicationContext);
             await hwReader.Init();
 
-            if (hwReader.State != Devices.BarcodeReader.StateEnum.Disabled)
+            if (hwReader.State != Devices.BarcodeReader.ScannerState.Disconnected)
             {
                 App.BarcodeReader = hwReader;
             }
