@@ -36,7 +36,7 @@ namespace Java.IO
 
 namespace Android.Runtime
 {
-	public enum JniHandleOwnership { DoNotTransfer, TransferLocalRef, TransferGlobalRef }
+	public enum JniHandleOwnership { DoNotTransfer }
 
 	public sealed class GeneratedEnumAttribute : Attribute { }
 

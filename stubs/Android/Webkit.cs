@@ -19,7 +19,6 @@ namespace Android.Webkit
 	/// <summary>A page's request for device resources; Grant and Deny record the answer.</summary>
 	public class PermissionRequest : Java.Lang.Object {
 		public const string ResourceVideoCapture = "android.webkit.resource.VIDEO_CAPTURE";
-		public const string ResourceAudioCapture = "android.webkit.resource.AUDIO_CAPTURE";
 
 		private readonly string[] resources;
 

@@ -6,9 +6,7 @@ using Microsoft.Maui.Hosting;
 namespace ZXing.Net.Maui
 {
 	[Flags]
-	public enum BarcodeFormat
-	{
-		None = 0,
+	public enum BarcodeFormat {
 		Codabar = 1,
 		Code39 = 2,
 		Code93 = 4,
@@ -21,14 +19,12 @@ namespace ZXing.Net.Maui
 		QrCode = 512,
 	}
 
-	public static class BarcodeFormats
-	{
+	public static class BarcodeFormats {
 		public const BarcodeFormat OneDimensional = BarcodeFormat.Codabar | BarcodeFormat.Code39 | BarcodeFormat.Code93
 			| BarcodeFormat.Code128 | BarcodeFormat.Ean8 | BarcodeFormat.Ean13 | BarcodeFormat.Itf | BarcodeFormat.UpcA | BarcodeFormat.UpcE;
 	}
 
-	public class BarcodeReaderOptions
-	{
+	public class BarcodeReaderOptions {
 		public BarcodeFormat Formats { get; set; }
 		public bool AutoRotate { get; set; }
 		public bool Multiple { get; set; }
@@ -36,58 +32,52 @@ namespace ZXing.Net.Maui
 
 	public record BarcodeResult(string Value, BarcodeFormat Format);
 
-	public class BarcodeDetectionEventArgs(BarcodeResult[] results) : EventArgs
-	{
+	public class BarcodeDetectionEventArgs(BarcodeResult[] results) : EventArgs {
 		public BarcodeResult[] Results { get; } = results;
 	}
 }
 
 namespace ZXing.Net.Maui.Controls
 {
-	public static class CameraViewExtensions
-	{
+	public static class CameraViewExtensions {
 		// The stand-in views need no platform handlers.
 		public static MauiAppBuilder UseBarcodeReader(this MauiAppBuilder builder) => builder;
 	}
 
-	public class CameraBarcodeReaderView : View
-	{
+	public class CameraBarcodeReaderView : View {
 		private static readonly List<CameraBarcodeReaderView> shown = new();
 
 		public BarcodeReaderOptions Options { get; set; } = new();
 
 		public event EventHandler<BarcodeDetectionEventArgs> BarcodesDetected;
 
-		/// <summary>The camera sees a code: each view on a shown page reports it, in a format it looks for.</summary>
-		public static void Detect(string value)
-		{
-			lock (shown)
-			{
-				foreach (var view in shown.ToList())
+		/// <summary>The camera sees a code: each view on a shown page reports it, with the formats it looks for.</summary>
+		public static void Detect(string value) {
+			lock (shown) {
+				foreach (var view in shown.ToList()) {
 					view.BarcodesDetected?.Invoke(view, new([new BarcodeResult(value, view.Options.Formats)]));
+				}
 			}
 		}
 
-		protected override void OnPropertyChanged(string propertyName = null)
-		{
+		protected override void OnPropertyChanged(string propertyName = null) {
 			base.OnPropertyChanged(propertyName);
-			if (propertyName != nameof(Window))
+			if (propertyName != nameof(Window)) {
 				return;
-			lock (shown)
-			{
+			}
+			lock (shown) {
 				shown.Remove(this);
-				if (Window != null)
+				if (Window != null) {
 					shown.Add(this);
+				}
 			}
 		}
 	}
 
-	public class BarcodeGeneratorView : View
-	{
+	public class BarcodeGeneratorView : View {
 		public static readonly BindableProperty ValueProperty = BindableProperty.Create(nameof(Value), typeof(string), typeof(BarcodeGeneratorView));
 
-		public string Value
-		{
+		public string Value {
 			get => (string)GetValue(ValueProperty);
 			set => SetValue(ValueProperty, value);
 		}

@@ -16,6 +16,8 @@ public class PageRequestTests
         public void Invoke(string origin, bool allow, bool retain) => Answers.Add((origin, allow, retain));
     }
 
+    private const string Audio = "android.webkit.resource.AUDIO_CAPTURE";
+
     private static void ChooseFile(Phone phone, Page page)
     {
         var web = phone.WebView;
@@ -82,14 +84,14 @@ public class PageRequestTests
     {
         using var phone = new Phone();
         var chrome = phone.WebView.WebChromeClient;
-        string[] resources = [PermissionRequest.ResourceVideoCapture, PermissionRequest.ResourceAudioCapture];
+        string[] resources = [PermissionRequest.ResourceVideoCapture, Audio];
         var before = new PermissionRequest(resources);
         phone.UI(() => chrome.OnPermissionRequest(before));
         Assert.True(before.Denied);
 
         ChooseFile(phone, new Page());
         var after = new PermissionRequest(resources);
-        var audio = new PermissionRequest(PermissionRequest.ResourceAudioCapture);
+        var audio = new PermissionRequest(Audio);
         phone.UI(() =>
         {
             chrome.OnPermissionRequest(after);

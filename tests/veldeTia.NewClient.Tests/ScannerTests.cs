@@ -48,9 +48,9 @@ public class ScannerTests
         Assert.Equal("host.example", model.Server);
         Assert.Equal(server.Url, Preferences.Default.Get<string>("Server", null));
 
-        HoneywellReader.Scan("]Q1sd2nc:other.example|user8");
-        Phone.WaitUntil(() => model.Identity == "user8");
-        Assert.Equal("other.example", model.Server);
+        HoneywellReader.Scan("]Q1sd2nc:other.example");
+        Phone.WaitUntil(() => model.Server == "other.example");
+        Assert.Equal("user7", model.Identity);
         Assert.Equal(2, phone.Navigation.Navigation.NavigationStack.Count);
     }
 
