@@ -187,14 +187,19 @@ namespace Microsoft.Maui
 
 	/// <summary>The machine's network interfaces: any up but loopback is Internet, loopback alone Local.</summary>
 	internal sealed class NetworkState : IConnectivity {
-		private static IEnumerable<NetworkInterface> Up => NetworkInterface.GetAllNetworkInterfaces()
-			.Where(i => i.OperationalStatus == OperationalStatus.Up);
+		private static NetworkInterface[] Up => NetworkInterface.GetAllNetworkInterfaces()
+			.Where(i => i.OperationalStatus == OperationalStatus.Up).ToArray();
 
-		public IEnumerable<ConnectionProfile> ConnectionProfiles =>
-			Up.Any(i => i.NetworkInterfaceType != NetworkInterfaceType.Loopback) ? [ConnectionProfile.Ethernet] : [];
+		private static bool BeyondLoopback(NetworkInterface[] up) => up.Any(i => i.NetworkInterfaceType != NetworkInterfaceType.Loopback);
 
-		public NetworkAccess NetworkAccess => ConnectionProfiles.Any() ? NetworkAccess.Internet
-			: Up.Any() ? NetworkAccess.Local : NetworkAccess.None;
+		public IEnumerable<ConnectionProfile> ConnectionProfiles => BeyondLoopback(Up) ? [ConnectionProfile.Ethernet] : [];
+
+		public NetworkAccess NetworkAccess {
+			get {
+				var up = Up;
+				return BeyondLoopback(up) ? NetworkAccess.Internet : up.Length > 0 ? NetworkAccess.Local : NetworkAccess.None;
+			}
+		}
 
 		public event EventHandler<ConnectivityChangedEventArgs> ConnectivityChanged {
 			add { }
