@@ -83,7 +83,8 @@ public class MainActivity : MauiAppCompatActivity
         global::Android.Net.Uri[] photos = [];
         if (resultCode == Result.Ok)
         {
-            if (CameraImagePath != null)
+            // A file picked in the chooser comes as the data's URI; otherwise the camera took the photo.
+            if (CameraImagePath != null && data?.Data == null)
             {
                 Java.IO.File file = new Java.IO.File(CameraImagePath);
                 // The captured file is shared through a FileProvider whose authority is the
@@ -92,7 +93,7 @@ public class MainActivity : MauiAppCompatActivity
             }
             else
             {
-                var URI = data.DataString;
+                var URI = data?.DataString;
                 if (URI != null)
                     photos = new[] { Android.Net.Uri.Parse(URI) };
             }

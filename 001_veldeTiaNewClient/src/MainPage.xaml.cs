@@ -53,7 +53,8 @@ public partial class MainPage : ContentPage
         }
         
         App.BarcodeReader.BarcodeRead += BarcodeReader_BarcodeRead;
-        ScanButton.IsVisible = App.BarcodeReader.ShowScanButton;
+        // ScannerSet is raised off the UI thread.
+        Dispatcher.Dispatch(() => ScanButton.IsVisible = App.BarcodeReader.ShowScanButton);
     }
 
     private bool waitingToRefresh = false;
@@ -157,9 +158,9 @@ public partial class MainPage : ContentPage
         await OpenSettings();
     }
 
-    private void ScanButton_OnClicked(object sender, EventArgs e)
+    private async void ScanButton_OnClicked(object sender, EventArgs e)
     {
-        Navigation.PushAsync(new CameraScanPage()).Wait();
+        await Navigation.PushAsync(new CameraScanPage());
     }
 
     public void Back()

@@ -46,7 +46,7 @@ namespace veldeTia.NewClient
 				if (takePictureIntent.ResolveActivity(webView.Context.PackageManager) != null) {
 					// Create the File where the photo should go
 					Java.IO.File photoFile = CreateImageFile();
-					takePictureIntent.PutExtra("CameraImagePath", MainActivity.CameraImagePath);
+					takePictureIntent.PutExtra("CameraImagePath", photoFile?.AbsolutePath);
 
 					// Continue only if the File was successfully created
 					if (photoFile != null) {
@@ -80,9 +80,11 @@ namespace veldeTia.NewClient
 				chooserIntent.PutExtra(Intent.ExtraTitle, "Select Photo");
 				chooserIntent.PutExtra(Intent.ExtraInitialIntents, intentArray);
 				try {
-					Platform.CurrentActivity.StartActivityForResult(takePictureIntent, 13);
+					Platform.CurrentActivity.StartActivityForResult(chooserIntent, 13);
 				} catch (Exception ex) {
 					Console.WriteLine(ex);
+					MainActivity.ImagePathCallBack?.OnReceiveValue(null);
+					MainActivity.ImagePathCallBack = null;
 				}
 			});
 			// True tells the web view this client will call filePathCallback itself; the work

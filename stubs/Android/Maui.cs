@@ -218,12 +218,13 @@ namespace Microsoft.Maui
 		public DeviceType DeviceType => DeviceType.Physical;
 	}
 
-	/// <summary>NavigationPage's platform: a navigation is finished as soon as it is asked for.</summary>
+	/// <summary>NavigationPage's platform: a navigation finishes in the main thread's next turn, as a
+	/// fragment transaction does.</summary>
 	internal sealed class StackNavigationHandler() : NavigationViewHandler(Mapper, new CommandMapper<IStackNavigationView, INavigationViewHandler>(CommandMapper) {
 		["RequestNavigation"] = (handler, view, request) => {
 			var stack = ((NavigationRequest)request).NavigationStack;
 			Console.WriteLine($"page: {stack[^1].GetType().Name}");
-			view.NavigationFinished(stack);
+			DispatcherProvider.Current.GetForCurrentThread().Dispatch(() => view.NavigationFinished(stack));
 		},
 	}) {
 		protected override object CreatePlatformView() => new();

@@ -1,6 +1,7 @@
 // Stands in for Honeywell.AIDC.CrossPlatform, the SDK of Honeywell's built-in scanners. The connected
 // readers are named in HONEYWELL_READERS (comma-separated; unset: none). The host hands each scan to
-// Scan, the data as the reader sends it; every open reader raises BarcodeDataReady with it.
+// Scan, the data as the reader sends it; every open reader raises BarcodeDataReady with it. A reader
+// opened elsewhere (in use by another client) cannot be opened.
 namespace Honeywell.AIDC.CrossPlatform
 {
 	public class BarcodeReaderInfo {
@@ -51,8 +52,12 @@ namespace Honeywell.AIDC.CrossPlatform
 				.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries)
 				.Select(name => new BarcodeReaderInfo(name)).ToList());
 
+		/// <summary>A reader serves one client at a time: opening one that is open elsewhere fails.</summary>
 		public Task OpenAsync() => Task.Run(() => {
 			lock (Opened) {
+				if (Opened.Any(reader => reader.ScannerName == ScannerName)) {
+					throw new InvalidOperationException($"{ScannerName} is in use");
+				}
 				Opened.Add(this);
 			}
 		});

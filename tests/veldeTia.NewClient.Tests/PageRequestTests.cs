@@ -22,9 +22,12 @@ public class PageRequestTests
     {
         var web = phone.WebView;
         Assert.True(phone.UI(() => web.WebChromeClient.OnShowFileChooser(web, page, new())));
-        Phone.WaitUntil(() => phone.Activity.StartedIntent?.Extras.ContainsKey("output") == true
+        Phone.WaitUntil(() => phone.Activity.StartedIntent?.Action == Intent.ActionChooser
             && MainActivity.ImagePathCallBack == page);
     }
+
+    private static Intent Camera(Phone phone) =>
+        Assert.Single((Intent[])phone.Activity.StartedIntent.Extras[Intent.ExtraInitialIntents]);
 
     [Fact]
     public void FileInputTakesAPhotoAndHandsItOnOnce()
@@ -33,11 +36,12 @@ public class PageRequestTests
         var page = new Page();
         ChooseFile(phone, page);
         Assert.Contains("permission: Camera allowed", phone.Screen);
-        Assert.Equal(Android.Provider.MediaStore.ActionImageCapture, phone.Activity.StartedIntent.Action);
+        Assert.Equal("image/*", ((Intent)phone.Activity.StartedIntent.Extras[Intent.ExtraIntent]).Type);
+        Assert.Equal(Android.Provider.MediaStore.ActionImageCapture, Camera(phone).Action);
         Assert.Equal(13, phone.Activity.StartedRequestCode);
         var photo = Path.GetFileName(Assert.Single(Directory.GetFiles(Path.Combine(phone.DataDir, "files", "Pictures"), "*.jpg")));
         var uri = $"content://veldetia.newclient.provider/Pictures/{photo}";
-        Assert.Equal(uri, phone.Activity.StartedIntent.Extras["output"].ToString());
+        Assert.Equal(uri, Camera(phone).Extras["output"].ToString());
 
         phone.Activity.DispatchActivityResult(Result.Ok, null);
         phone.Activity.DispatchActivityResult(Result.Ok, null);
@@ -58,12 +62,11 @@ public class PageRequestTests
     }
 
     [Fact]
-    public void PickedContentIsHandedOnWhenNoPhotoWasTaken()
+    public void PickedContentIsHandedOnInsteadOfThePhoto()
     {
         using var phone = new Phone();
         var page = new Page();
-        MainActivity.ImagePathCallBack = page;
-        phone.Activity.StartActivityForResult(new Intent(Intent.ActionGetContent), 13);
+        ChooseFile(phone, page);
         phone.Activity.DispatchActivityResult(Result.Ok, new Intent().SetData(Uri.Parse("content://media/external/images/7")));
         Assert.Equal("content://media/external/images/7", Assert.Single(Assert.IsType<Uri[]>(Assert.Single(page.Answers))).ToString());
     }

@@ -37,6 +37,21 @@ public class ScannerTests
     }
 
     [Fact]
+    public void AReaderInUseElsewhereIsLeftOutAndTheOpenedOnesScan()
+    {
+        using var elsewhere = new HoneywellReader("imager", null);
+        elsewhere.OpenAsync().Wait();
+        using (new Phone("http://host.example", "user8", readers: "imager"))
+        {
+            Assert.IsType<CameraBarcodeReader>(App.BarcodeReader);
+        }
+        using var phone = new Phone("http://host.example", "user8", readers: "scanner,imager");
+        Assert.Equal(ScannerState.WaitingForTrigger, Assert.IsType<HoneywellBarcodeReader>(App.BarcodeReader).State);
+        HoneywellReader.Scan("]E0opened");
+        phone.Shows("interopFunctions.barcodeScanned(\"]E0opened\");");
+    }
+
+    [Fact]
     public void SettingsCodeOpensSettingsFilledInOnce()
     {
         using var server = new WebServer();
@@ -57,15 +72,19 @@ public class ScannerTests
     [Fact]
     public void WithNoReaderTheCameraPageWritesDetectedCodes()
     {
-        using var phone = new Phone("http://host.example", "user6");
+        var phone = new Phone("http://host.example", "user6");
         Assert.IsType<CameraBarcodeReader>(App.BarcodeReader);
         var scan = phone.MainPage.FindByName<Button>("ScanButton");
-        Assert.True(scan.IsVisible);
-        phone.UI(scan.SendClicked);
+        Assert.True(phone.UI(() => scan.IsVisible));
+        // The tap must leave the main thread free: the push finishes there.
+        var tapped = false;
+        phone.MainPage.Dispatcher.Dispatch(() => { scan.SendClicked(); tapped = true; });
+        Phone.WaitUntil(() => tapped);
         var camera = phone.Navigation.CurrentPage.FindByName<CameraBarcodeReaderView>("cameraBarcodeReaderView");
         Assert.Equal(BarcodeFormats.OneDimensional, camera.Options.Formats);
         Assert.True(camera.Options.Multiple);
         CameraBarcodeReaderView.Detect("5901234123457");
         phone.Shows($"Barcodes: {BarcodeFormats.OneDimensional} -> 5901234123457");
+        phone.Dispose();
     }
 }

@@ -26,16 +26,17 @@ namespace veldeTia.NewClient.Platforms.Android.Devices.BarcodeReader
 				var result = await Honeywell.AIDC.CrossPlatform.BarcodeReader.GetConnectedBarcodeReaders(appContext);
 				foreach (var readerInfo in result) {
 					var reader = new Honeywell.AIDC.CrossPlatform.BarcodeReader(readerInfo.ScannerName, appContext);
-					await reader.OpenAsync().ContinueWith(_ => Setup(reader));
+					await reader.OpenAsync();
+					await Setup(reader);
 					readers.Add(reader);
 				}
-
-				// Attaches handlers only to readers in the list; calling Enable before Init does
-				// nothing.
-				Enable();
 			} catch (Exception) {
 				State = ScannerState.Disconnected;
 			}
+
+			// Attaches handlers only to readers in the list, also those opened before a failure;
+			// calling Enable before Init does nothing.
+			Enable();
 
 			// Overrides the Disconnected set in the catch when some readers opened before the
 			// failure; with zero readers the state is Disconnected.
