@@ -103,8 +103,7 @@ namespace veldeTia.NewClient
 				storageDir.Mkdir();
 			}
 
-			var fileName = Java.IO.File.CreateTempFile(timeStamp, ".jpg", storageDir);
-			return fileName;
+			return Java.IO.File.CreateTempFile(timeStamp, ".jpg", storageDir);
 		}
 
 		private async Task GpsPermission() {
