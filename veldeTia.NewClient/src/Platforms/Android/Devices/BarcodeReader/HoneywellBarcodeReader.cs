@@ -61,7 +61,7 @@ namespace veldeTia.NewClient.Platforms.Android.Devices.BarcodeReader
 				});
 		}
 
-		private void MBarcodeReader_BarcodeDataReady(object sender, BarcodeDataArgs e) {
+		private void Reader_BarcodeDataReady(object sender, BarcodeDataArgs e) {
 			BarcodeRead?.Invoke(this, new BarcodeReadEventArgs(e.Data));
 		}
 
@@ -75,13 +75,13 @@ namespace veldeTia.NewClient.Platforms.Android.Devices.BarcodeReader
 
 		public void Enable() {
 			foreach (var reader in readers) {
-				reader.BarcodeDataReady += MBarcodeReader_BarcodeDataReady;
+				reader.BarcodeDataReady += Reader_BarcodeDataReady;
 			}
 		}
 
 		public void Disable() {
 			foreach (var reader in readers) {
-				reader.BarcodeDataReady -= MBarcodeReader_BarcodeDataReady;
+				reader.BarcodeDataReady -= Reader_BarcodeDataReady;
 			}
 		}
 
